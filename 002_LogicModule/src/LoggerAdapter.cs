@@ -1,0 +1,180 @@
+using System;
+using System.Globalization;
+using LogicModule.Engine.Core;
+using LogicModule.Engine.Core.Interfaces;
+using LogicModule.GdsClient;
+using log4net;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
+using ILogger = LogicModule.Engine.Core.Interfaces.ILogger;
+
+namespace LogicModule.Engine.Device
+{
+	/// <summary>
+	/// A LoggerAdapter forwards the engine's log messages to the GDS client logger
+	/// and to log4net, keeping the log levels of both in sync.
+	/// </summary>
+	public class LoggerAdapter : MarshalByRefObjectDisposableBase, ILogger
+	{
+		private readonly ILog logger;
+		private readonly GdsClient.ILogger gdsLogger;
+
+		public LoggerAdapter(GdsClient.ILogger gdsLogger)
+		{
+			this.gdsLogger = gdsLogger;
+			logger = LogManager.GetLogger("LogicEngine");
+			SyncLog4NetLevelToLoggerLevel();
+		}
+
+		/// <summary>
+		/// Gets/Sets the Log Level of the logger.
+		/// </summary>
+		public LogLevel LogLevel
+		{
+			get
+			{
+				LogLevel result;
+				GdsLogLevel level = gdsLogger.LogLevel;
+				if (!Enum.TryParse(level.ToString(), out result))
+				{
+					switch (gdsLogger.LogLevel)
+					{
+						case GdsLogLevel.Alert:
+							result = LogLevel.Error;
+							break;
+						case GdsLogLevel.DebugLevel1:
+							result = LogLevel.Debug;
+							break;
+						default:
+							result = LogLevel.None;
+							break;
+					}
+				}
+				return result;
+			}
+			set
+			{
+				GdsLogLevel gdsLevel = 0;
+				Level log4NetLevel = Level.Off;
+				switch (value)
+				{
+					case LogLevel.Debug:
+						gdsLevel = GdsLogLevel.DebugLevel1;
+						log4NetLevel = Level.Debug;
+						break;
+					case LogLevel.Information:
+						gdsLevel = GdsLogLevel.Information;
+						log4NetLevel = Level.Info;
+						break;
+					case LogLevel.Warning:
+						gdsLevel = GdsLogLevel.Warning;
+						log4NetLevel = Level.Warn;
+						break;
+					case LogLevel.Error:
+						gdsLevel = GdsLogLevel.Error;
+						log4NetLevel = Level.Error;
+						break;
+					case LogLevel.None:
+						// Don't change anything.
+						return;
+				}
+
+				if (gdsLevel != 0)
+				{
+					gdsLogger.LogLevel = gdsLevel;
+					((Hierarchy)LogManager.GetRepository()).Root.Level = log4NetLevel;
+					((Hierarchy)LogManager.GetRepository()).RaiseConfigurationChanged(EventArgs.Empty);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Logs information messages.
+		/// </summary>
+		/// <param name="location">The location.</param>
+		/// <param name="message">The message.</param>
+		/// <param name="parameters">The parameters.</param>
+		public void LogInfo(Location location, string message, params object[] parameters)
+		{
+			string info = CreateMessage(message, parameters);
+			gdsLogger.LogInfo(info, false);
+			logger.Info(info);
+		}
+
+		/// <summary>
+		/// Logs error messages.
+		/// </summary>
+		/// <param name="location">The location.</param>
+		/// <param name="message">The message.</param>
+		/// <param name="parameters">The parameters.</param>
+		public void LogError(Location location, string message, params object[] parameters)
+		{
+			string error = CreateMessage(message, parameters);
+			gdsLogger.LogError(error, false);
+			logger.Error(error);
+		}
+
+		/// <summary>
+		/// Logs debug messages.
+		/// </summary>
+		/// <param name="location">The location.</param>
+		/// <param name="message">The message.</param>
+		/// <param name="parameters">The parameters.</param>
+		public void LogDebug(Location location, string message, params object[] parameters)
+		{
+			string debug = CreateMessage(message, parameters);
+			logger.Debug(debug);
+		}
+
+		/// <summary>
+		/// Logs warning messages.
+		/// </summary>
+		/// <param name="location">The location.</param>
+		/// <param name="message">The message.</param>
+		/// <param name="parameters">The parameters.</param>
+		public void LogWarning(Location location, string message, params object[] parameters)
+		{
+			string warning = CreateMessage(message, parameters);
+			gdsLogger.LogWarning(warning, false);
+			logger.Warn(warning);
+		}
+
+		private static string CreateMessage(string message, params object[] parameters)
+		{
+			string info;
+			if (parameters != null && parameters.Length > 0)
+			{
+				info = string.Format(CultureInfo.InvariantCulture, message, parameters);
+			}
+			else
+			{
+				info = message;
+			}
+			return info;
+		}
+
+		private void SyncLog4NetLevelToLoggerLevel()
+		{
+			if (logger.IsDebugEnabled)
+			{
+				LogLevel = LogLevel.Debug;
+			}
+			else if (logger.IsWarnEnabled)
+			{
+				LogLevel = LogLevel.Warning;
+			}
+			else if (logger.IsInfoEnabled)
+			{
+				LogLevel = LogLevel.Information;
+			}
+			else if (logger.IsErrorEnabled)
+			{
+				LogLevel = LogLevel.Error;
+			}
+			else if (logger.IsFatalEnabled)
+			{
+				LogLevel = LogLevel.Error;
+			}
+		}
+	}
+}

@@ -1,0 +1,29 @@
+namespace LogicModule.Engine.Runner
+{
+    using global::LogicModule.Engine.Core;
+
+    public class Arguments
+    {
+        public Arguments()
+        {
+            this.GdsHost = "127.0.0.1";
+            this.GdsPort = 8182;
+            this.LogLevel = global::LogicModule.Engine.Core.LogLevel.INFO.ToString();
+            this.Secure = false;
+            this.User = string.Empty;
+            this.Password = string.Empty;
+        }
+
+        public string GdsHost { get; set; }
+
+        public int GdsPort { get; set; }
+
+        public string LogLevel { get; set; }
+
+        public bool Secure { get; set; }
+
+        public string User { get; set; }
+
+        public string Password { get; set; }
+    }
+}

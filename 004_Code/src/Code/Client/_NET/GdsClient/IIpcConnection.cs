@@ -1,0 +1,13 @@
+namespace LogicModule.GdsClient
+{
+    using System;
+
+    public interface IIpcConnection : IDisposable
+    {
+        int ListenerPort { get; }
+
+        void Send(string message);
+
+        string Receive();
+    }
+}

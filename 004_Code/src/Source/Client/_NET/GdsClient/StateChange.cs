@@ -1,0 +1,13 @@
+namespace LogicModule.GdsClient
+{
+    public enum StateChange
+    {
+        ConfigurationChangeBegin,
+
+        ConfigurationChangeEnd,
+
+        AppDataResetBegin,
+
+        AppDataResetEnd
+    }
+}

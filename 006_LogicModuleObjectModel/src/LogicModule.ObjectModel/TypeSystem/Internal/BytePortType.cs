@@ -1,0 +1,22 @@
+namespace LogicModule.ObjectModel.TypeSystem.Internal
+{
+    /// <summary>
+    /// A port type implementation for <see cref="ByteValueObject"/>.
+    /// </summary>
+    public class BytePortType : PortType<byte>
+    {
+        internal BytePortType(string name, IPortType baseType)
+            : base(name, baseType)
+        {
+        }
+
+        /// <summary>
+        /// Creates an instance of an <see cref="IValueObject">IValueObject</see> with a specific type
+        /// </summary>
+        /// <returns>A new instance of an <see cref="IValueObject">IValueObject</see>.</returns>
+        public override IValueObject CreateInstance()
+        {
+            return new ByteValueObject(this);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace LogicModule.ObjectModel.TypeSystem.Internal
+{
+    /// <summary>
+    /// A port type implementation for <see cref="UIntValueObject"/>.
+    /// </summary>
+    [CLSCompliant(false)]
+    public class UIntPortType : PortType<uint>
+    {
+        internal UIntPortType(string name, IPortType baseType)
+            : base(name, baseType)
+        {
+        }
+
+        /// <summary>
+        /// Creates an instance of an <see cref="IValueObject">IValueObject</see> with a specific type
+        /// </summary>
+        /// <returns>A new instance of an <see cref="IValueObject">IValueObject</see>.</returns>
+        public override IValueObject CreateInstance()
+        {
+            return new UIntValueObject(this);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace LogicModule.ObjectModel.TypeSystem.Internal
+{
+    /// <summary>
+    /// A port type implementation for <see cref="UShortValueObject"/>.
+    /// </summary>
+    [CLSCompliant(false)]
+    public class UShortPortType : PortType<ushort>
+    {
+        internal UShortPortType(string name, IPortType baseType)
+            : base(name, baseType)
+        {
+        }
+
+        /// <summary>
+        /// Creates an instance of an <see cref="IValueObject">IValueObject</see> with a specific type
+        /// </summary>
+        /// <returns>A new instance of an <see cref="IValueObject">IValueObject</see>.</returns>
+        public override IValueObject CreateInstance()
+        {
+            return new UShortValueObject(this);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LogicModule.ObjectModel.TypeSystem
+{
+    public enum OutOfRangeBehavior
+    {
+        Saturation,
+        Exception
+    }
+}
