@@ -140,7 +140,7 @@ namespace LogicModule.ObjectModel.TypeSystem
         /// Registers functions that tries to catch otherwise uncatchable data types.
         /// </summary>
         /// <param name="functions">The functions to register.</param>
-        protected static void RegisterCatchRangeFunctions(IEnumerable<Func<T, T, object, T>> functions)
+        protected static void RegisterCatchRangeFunctions(params Func<T, T, object, T>[] functions)
         {
             CatchRangeFunctions.AddRange(functions);
         }

@@ -29,6 +29,7 @@ namespace LogicModule.ObjectModel.TypeSystem
                 {typeof(IntPortTypeDefinition), (definition, portType) => new IntPortType(definition.Name, portType)},
                 {typeof(UIntPortTypeDefinition), (definition, portType) => new UIntPortType(definition.Name, portType)},
                 {typeof(UShortPortTypeDefinition), (definition, portType) => new UShortPortType(definition.Name, portType)},
+                {typeof(BytePortTypeDefinition), (definition, portType) => new BytePortType(definition.Name, portType)},
                 {typeof(StringPortTypeDefinition), (definition, portType) => new StringPortType(definition.Name, portType, int.MaxValue)},
                 {typeof(StructPortTypeDefinition), (definition, portType) => CreateStructType((StructPortTypeDefinition)definition, portType)},
                 {typeof(EnumPortTypeDefinition), (definition, portType) => new EnumPortType(definition.Name, portType, ((EnumPortTypeDefinition)definition).AllowedValues)},
