@@ -28,6 +28,11 @@ namespace LogicModule.GdsClient
         /// <summary>
         /// All notifications
         /// </summary>
-        All
+        All,
+
+        /// <summary>
+        /// Notifications for the items this client has asked for
+        /// </summary>
+        RequestResponse
     }
 }

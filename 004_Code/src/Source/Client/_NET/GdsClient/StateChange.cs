@@ -8,6 +8,10 @@ namespace LogicModule.GdsClient
 
         AppDataResetBegin,
 
-        AppDataResetEnd
+        AppDataResetEnd,
+
+        TryingToConnect,
+
+        ConnectedToGds
     }
 }
