@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Linq;
 using LogicModule.Engine.Core.Debug;
-using LogicModule.Engine.Core.Editor;
 using LogicModule.Engine.Core.Interfaces;
 using LogicModule.Engine.Core.LogicPageModel;
 using LogicModule.ObjectModel;

@@ -56,11 +56,6 @@ namespace LogicModule.Engine.Core
                 throw new ArgumentNullException("logger");
             }
 
-            if (gdsAdapter == null)
-            {
-                throw new ArgumentNullException("gdsAdapter");
-            }
-
             // disposes must be reverse ordered from creation
             if (debugger != null)
             {

@@ -38,7 +38,7 @@ namespace LogicModule.Engine.Core
             }
 
             OutputChangedEventArgs toEnqueue = null;
-            if (this.eventQueue.Count > this.maxQueueLength)
+            if (this.maxQueueLength > 0 && this.eventQueue.Count > this.maxQueueLength)
             {
                 toEnqueue = this.RemoveFirst();
             }
