@@ -352,7 +352,7 @@ namespace LogicModule.Engine.Device
 		{
 			switch (stateChangeEventArgs.State)
 			{
-				case StateChange.DeviceAppDataReset:
+				case StateChange.AppDataResetBegin:
 					lock (pendingChanges)
 					{
 						isInAppDataReset = true;
@@ -360,7 +360,7 @@ namespace LogicModule.Engine.Device
 					}
 					break;
 
-				case StateChange.DeviceAppDataResetComplete:
+				case StateChange.AppDataResetEnd:
 					isInAppDataReset = false;
 					break;
 			}

@@ -39,11 +39,17 @@ namespace LogicModule.Engine.Device
 				{
 					switch (gdsLogger.LogLevel)
 					{
-						case GdsLogLevel.Alert:
+						case GdsLogLevel.Crash:
 							result = LogLevel.Error;
 							break;
-						case GdsLogLevel.DebugLevel1:
+						case GdsLogLevel.Verbose:
 							result = LogLevel.Debug;
+							break;
+						case GdsLogLevel.Info:
+							result = LogLevel.Information;
+							break;
+						case GdsLogLevel.Warn:
+							result = LogLevel.Warning;
 							break;
 						default:
 							result = LogLevel.None;
@@ -59,15 +65,15 @@ namespace LogicModule.Engine.Device
 				switch (value)
 				{
 					case LogLevel.Debug:
-						gdsLevel = GdsLogLevel.DebugLevel1;
+						gdsLevel = GdsLogLevel.Verbose;
 						log4NetLevel = Level.Debug;
 						break;
 					case LogLevel.Information:
-						gdsLevel = GdsLogLevel.Information;
+						gdsLevel = GdsLogLevel.Info;
 						log4NetLevel = Level.Info;
 						break;
 					case LogLevel.Warning:
-						gdsLevel = GdsLogLevel.Warning;
+						gdsLevel = GdsLogLevel.Warn;
 						log4NetLevel = Level.Warn;
 						break;
 					case LogLevel.Error:
@@ -159,13 +165,13 @@ namespace LogicModule.Engine.Device
 			{
 				LogLevel = LogLevel.Debug;
 			}
-			else if (logger.IsWarnEnabled)
-			{
-				LogLevel = LogLevel.Warning;
-			}
 			else if (logger.IsInfoEnabled)
 			{
 				LogLevel = LogLevel.Information;
+			}
+			else if (logger.IsWarnEnabled)
+			{
+				LogLevel = LogLevel.Warning;
 			}
 			else if (logger.IsErrorEnabled)
 			{

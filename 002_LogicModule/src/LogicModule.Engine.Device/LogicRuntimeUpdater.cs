@@ -9,6 +9,7 @@ using LogicModule.Engine.Core.Interfaces;
 using LogicModule.Engine.Core.LogicPageModel;
 using LogicModule.GdsClient;
 using Location = LogicModule.Engine.Core.Interfaces.Location;
+using ILogger = LogicModule.Engine.Core.Interfaces.ILogger;
 using System.Threading.Tasks;
 using System.Globalization;
 
@@ -509,7 +510,7 @@ namespace LogicModule.Engine.Device
                     return LogLevel.Warning;
                 case 5: //Notice
                 case 6: //Informational
-                    return LogLevel.Info;
+                    return LogLevel.Information;
                 case 7: //Debug
                     return LogLevel.Debug;
                 default:

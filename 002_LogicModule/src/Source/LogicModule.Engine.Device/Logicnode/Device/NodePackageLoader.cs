@@ -10,8 +10,8 @@ using LogicModule.SignatureHelper;
 
 using Newtonsoft.Json.Linq;
 
-using SharpCompress.Archive;
-using SharpCompress.Archive.Zip;
+using SharpCompress.Archives;
+using SharpCompress.Archives.Zip;
 using SharpCompress.Common;
 
 namespace LogicModule.Engine.Device
@@ -184,7 +184,7 @@ namespace LogicModule.Engine.Device
             }
 
             // Only load the manifest file and .dll files.
-            return (entry.FilePath.Equals(ManifestFilename, StringComparison.OrdinalIgnoreCase)) || entry.FilePath.EndsWith(".dll", StringComparison.OrdinalIgnoreCase);
+            return (entry.Key.Equals(ManifestFilename, StringComparison.OrdinalIgnoreCase)) || entry.Key.EndsWith(".dll", StringComparison.OrdinalIgnoreCase);
         }
 
         private static void Extract(IArchiveEntry entry, string path, string filePath)
@@ -243,7 +243,7 @@ namespace LogicModule.Engine.Device
                 List<string> nodes = new List<string>();
                 foreach (var zipEntry in zipArchive.Entries)
                 {
-                    string filePath = zipEntry.FilePath;
+                    string filePath = zipEntry.Key;
 
                     if (Path.DirectorySeparatorChar == '/')
                     {
@@ -264,11 +264,11 @@ namespace LogicModule.Engine.Device
                         }
                     }
 
-                    if (zipEntry.FilePath == ManifestFilename)
+                    if (zipEntry.Key == ManifestFilename)
                     {
                         try
                         {
-                            var metaData = this.GetNodeMetadata(path, zipEntry.FilePath);
+                            var metaData = this.GetNodeMetadata(path, zipEntry.Key);
 
                             if (metaData.Count() > 0)
                             {
@@ -312,7 +312,7 @@ namespace LogicModule.Engine.Device
 
         private Stream GetSignatureFileStream(ZipArchive zipArchive)
         {
-            var signatureFile = zipArchive.Entries.FirstOrDefault(e => e.FilePath == "Signed.xml");
+            var signatureFile = zipArchive.Entries.FirstOrDefault(e => e.Key == "Signed.xml");
 
             // Old format. Contains signature file.
             if (signatureFile != null)
@@ -321,7 +321,7 @@ namespace LogicModule.Engine.Device
             }
 
             // New format. Find the unsigned LogicNote for our node type.
-            var manifestFile = zipArchive.Entries.FirstOrDefault(e => e.FilePath == ManifestFilename);
+            var manifestFile = zipArchive.Entries.FirstOrDefault(e => e.Key == ManifestFilename);
             if (manifestFile != null)
             {
                 Tuple<string, string> split = GetVersionFromMetadata(manifestFile.OpenEntryStream());

@@ -1,0 +1,68 @@
+namespace LogicModule.Tests.Device
+{
+    using System;
+    using System.Collections.Concurrent;
+    using LogicModule.Engine.Core;
+    using LogicModule.Engine.Core.Proxies;
+    using LogicModule.Engine.Device;
+    using LogicModule.GdsClient;
+    using LogicModule.ObjectModel;
+    using log4net;
+    using log4net.Repository.Hierarchy;
+    using Xunit;
+    using Logger = LogicModule.GdsClient.Logger;
+
+    [Collection("Device")]
+    public class SchedulerAndLoggerTests
+    {
+        [Fact]
+        public void ScheduledActionsRunInTimeOrderUnlessRemovedAndTheLimitRefusesMore()
+        {
+            using (var scheduler = new SchedulerService(new LoggerAdapter(new Logger()), 3))
+            {
+                ISchedulerService proxy = new SchedulerDomainProxy(scheduler);
+                var ran = new BlockingCollection<string>();
+
+                proxy.InvokeAt(proxy.Now.AddMilliseconds(400), () => ran.Add("at"));
+                var removed = proxy.InvokeIn(TimeSpan.FromMilliseconds(200), () => ran.Add("removed"));
+                proxy.InvokeIn(TimeSpan.FromMilliseconds(100), () => ran.Add("in"));
+                Assert.Throws<InvalidOperationException>(() => proxy.InvokeIn(TimeSpan.Zero, () => ran.Add("over the limit")));
+                Assert.True(proxy.Remove(removed));
+                Assert.False(proxy.Remove(removed));
+
+                string first, second;
+                Assert.True(ran.TryTake(out first, FakeGds.Wait));
+                Assert.True(ran.TryTake(out second, FakeGds.Wait));
+                Assert.Equal("in,at", first + "," + second);
+                Assert.False(ran.TryTake(out first, 300));
+            }
+        }
+
+        [Theory]
+        [InlineData("DEBUG", LogLevel.Debug, GdsLogLevel.Verbose)]
+        [InlineData("INFO", LogLevel.Information, GdsLogLevel.Info)]
+        [InlineData("WARN", LogLevel.Warning, GdsLogLevel.Warn)]
+        [InlineData("ERROR", LogLevel.Error, GdsLogLevel.Error)]
+        public void TheLog4NetLevelSetsTheEngineAndGdsLevels(string log4NetLevel, LogLevel engineLevel, GdsLogLevel gdsLevel)
+        {
+            var hierarchy = (Hierarchy)LogManager.GetRepository();
+            hierarchy.Root.Level = hierarchy.LevelMap[log4NetLevel];
+            hierarchy.Configured = true;
+            try
+            {
+                var gdsLogger = new Logger();
+                using (var adapter = new LoggerAdapter(gdsLogger))
+                {
+                    Assert.Equal(gdsLevel, gdsLogger.LogLevel);
+                    Assert.Equal(engineLevel, adapter.LogLevel);
+                    gdsLogger.LogLevel = GdsLogLevel.Crash;
+                    Assert.Equal(LogLevel.Error, adapter.LogLevel);
+                }
+            }
+            finally
+            {
+                hierarchy.Configured = false;
+            }
+        }
+    }
+}
