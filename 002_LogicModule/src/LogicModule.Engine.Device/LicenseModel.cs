@@ -15,16 +15,6 @@ namespace LogicModule.Engine.Device
         /// The package is licensed as a logic node; its node types need not carry the developer id.
         /// This is the model of a manifest that names none or an unknown one.
         /// </summary>
-        LogicNode,
-
-        /// <summary>
-        /// The package is licensed as a whole.
-        /// </summary>
-        Package,
-
-        /// <summary>
-        /// The package is licensed for a period.
-        /// </summary>
-        Subscription
+        LogicNode
     }
 }

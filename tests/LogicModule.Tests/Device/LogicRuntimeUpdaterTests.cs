@@ -99,7 +99,7 @@ namespace LogicModule.Tests.Device
                     },
                     "root version" => null,
                     "note in signature directory" => null,
-                    _ => p => p.License = "Package"
+                    _ => p => p.License = "LogicNode"
                 };
 
                 var state = engine.Start(Configuration.Write(
