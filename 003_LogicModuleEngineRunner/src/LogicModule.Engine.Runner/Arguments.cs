@@ -8,7 +8,7 @@ namespace LogicModule.Engine.Runner
         {
             this.GdsHost = "127.0.0.1";
             this.GdsPort = 8182;
-            this.LogLevel = global::LogicModule.Engine.Core.LogLevel.INFO.ToString();
+            this.LogLevel = global::LogicModule.GdsClient.GdsLogLevel.Info.ToString();
             this.Secure = false;
             this.User = string.Empty;
             this.Password = string.Empty;

@@ -234,9 +234,9 @@ namespace LogicModule.Engine.Runner
                 {
                     logger.LogError(null, args.Exception.ToString());
                 };
-                ipcClient.ResponseReceived += (sender, eventArgs) =>
+                EventHandler<ResponseEventArgs> registerResponse = (sender, eventArgs) =>
                 {
-                    if (eventArgs.Response == IpcResponse.Success)
+                    if (eventArgs.Response == IpcResponse.Ok)
                     {
                         wait.Set();
                     }
@@ -245,14 +245,15 @@ namespace LogicModule.Engine.Runner
                         SetHandle(exitHandle, logger, LogMessages.IpcServerErrorResponse);
                     }
                 };
+                ipcClient.ResponseReceived += registerResponse;
                 ipcClient.Register();
                 if (!wait.WaitOne(appConfigData.IpcTimeout))
                 {
                     SetHandle(exitHandle, logger, LogMessages.IpcServerNotResponding);
                 }
 
-                ipcClient.ResponseReceived += (sender, eventArgs) => { };
-                ipcClient.ReportStatus(IpcStatus.Ready);
+                ipcClient.ResponseReceived -= registerResponse;
+                ipcClient.ReportStatus(IpcStatus.Ok);
                 logger.LogInfo(null, LogMessages.IpcServerRegistered);
             }
         }
