@@ -115,7 +115,14 @@ namespace LogicModule.Engine.Core.Proxies
 
             public void Invoke()
             {
-                this.proxy.Forget(this.Token);
+                SchedulerToken token;
+                lock (this.proxy.scheduled)
+                {
+                    // The scheduler may call back before Schedule has stored the token.
+                    token = this.Token;
+                }
+
+                this.proxy.Forget(token);
                 this.action();
             }
         }
