@@ -53,16 +53,20 @@ namespace LogicModule.Tests.Device
                 Assert.True((bool)engine.Start(Configuration.Write(engine.Directory, 2, appDomain: appDomain))["success"]);
                 Assert.True(engine.Started());
 
+                engine.Protocol.LoadedTime = null;
                 Assert.True((bool)engine.Change(Configuration.Write(engine.Directory, 1, appDomain: appDomain))["success"]);
                 engine.Logged(string.Format(Resources.ConfigurationDataLoaded, 1, 1, 1));
                 Assert.Single(engine.Runtime.NodeRuntimes);
+                Assert.True(engine.Started());
 
                 engine.Gds.ConfigurationPath = Configuration.Write(engine.Directory, 0);
                 engine.Gds.Feed("event.configuration#{}");
                 Assert.True(appDomain == 0 ? engine.Restarts.Wait(FakeGds.Wait) : (bool)engine.Gds.Next("configuration_state")["success"]);
                 Assert.False(engine.Restarts.Wait(0));
 
+                engine.Protocol.LoadedTime = null;
                 Assert.True((bool)engine.Change(Configuration.Write(engine.Directory, 1, appDomain: appDomain))["success"]);
+                Assert.True(engine.Started());
                 var state = engine.Change(Path.Combine(engine.Directory, "missing"));
                 Assert.True((bool)state["success"]);
                 Assert.Equal(string.Empty, (string)state["message"]);
