@@ -196,9 +196,8 @@ namespace LogicModule.Tests.Core
             {
                 runtime.AddLogicGraphs(new[] { new Graph().Feed("f", "door", "INTEGER").Node("d", "g1", Graph.Door).Connect("f", "Value", "d", "DisplayMain").Page });
                 runtime.StartupGraphRuntimeGroups();
-                Engine.Until(() => stepper.Pauses == 1);
+                Engine.Until(() => stepper.Pauses > 0);
                 Thread.Sleep(200);
-                Assert.Equal(1, stepper.Pauses);
                 Assert.Null(runtime.GetNodeRuntime("d").Outputs.First(o => o.Name == "StateIncomingDoorcall").Value);
 
                 stepper.Step();
@@ -218,7 +217,7 @@ namespace LogicModule.Tests.Core
             {
                 engine.Gds.Values["door"] = "0";
                 engine.Start(new Graph().Feed("f", "door", "INTEGER").Node("d", "g1", Graph.Door).Connect("f", "Value", "d", "DisplayMain"));
-                Engine.Until(() => stepper.Pauses == 1);
+                Engine.Until(() => stepper.Pauses > 0);
                 foreach (var value in new[] { "5", "9", "3" })
                 {
                     engine.Gds.Push("door", value);

@@ -23,9 +23,9 @@ namespace LogicModule.Tests.Device
                 ISchedulerService proxy = new SchedulerDomainProxy(scheduler);
                 var ran = new BlockingCollection<string>();
 
-                proxy.InvokeAt(proxy.Now.AddMilliseconds(400), () => ran.Add("at"));
-                var removed = proxy.InvokeIn(TimeSpan.FromMilliseconds(200), () => ran.Add("removed"));
-                proxy.InvokeIn(TimeSpan.FromMilliseconds(100), () => ran.Add("in"));
+                proxy.InvokeAt(proxy.Now.AddMilliseconds(800), () => ran.Add("at"));
+                var removed = proxy.InvokeIn(TimeSpan.FromMilliseconds(600), () => ran.Add("removed"));
+                proxy.InvokeIn(TimeSpan.FromMilliseconds(300), () => ran.Add("in"));
                 Assert.Throws<InvalidOperationException>(() => proxy.InvokeIn(TimeSpan.Zero, () => ran.Add("over the limit")));
                 Assert.True(proxy.Remove(removed));
                 Assert.False(proxy.Remove(removed));
