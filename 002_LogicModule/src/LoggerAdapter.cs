@@ -161,26 +161,7 @@ namespace LogicModule.Engine.Device
 
 		private void SyncLog4NetLevelToLoggerLevel()
 		{
-			if (logger.IsDebugEnabled)
-			{
-				LogLevel = LogLevel.Debug;
-			}
-			else if (logger.IsInfoEnabled)
-			{
-				LogLevel = LogLevel.Information;
-			}
-			else if (logger.IsWarnEnabled)
-			{
-				LogLevel = LogLevel.Warning;
-			}
-			else if (logger.IsErrorEnabled)
-			{
-				LogLevel = LogLevel.Error;
-			}
-			else if (logger.IsFatalEnabled)
-			{
-				LogLevel = LogLevel.Error;
-			}
+			LogLevel = LogLevel;
 		}
 	}
 }

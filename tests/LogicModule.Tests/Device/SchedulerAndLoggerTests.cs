@@ -39,29 +39,28 @@ namespace LogicModule.Tests.Device
         }
 
         [Theory]
-        [InlineData("DEBUG", LogLevel.Debug, GdsLogLevel.Verbose)]
-        [InlineData("INFO", LogLevel.Information, GdsLogLevel.Info)]
-        [InlineData("WARN", LogLevel.Warning, GdsLogLevel.Warn)]
-        [InlineData("ERROR", LogLevel.Error, GdsLogLevel.Error)]
-        public void TheLog4NetLevelSetsTheEngineAndGdsLevels(string log4NetLevel, LogLevel engineLevel, GdsLogLevel gdsLevel)
+        [InlineData(GdsLogLevel.Verbose, LogLevel.Debug, "DEBUG")]
+        [InlineData(GdsLogLevel.Warn, LogLevel.Warning, "WARN")]
+        [InlineData(GdsLogLevel.Crash, LogLevel.Error, "ERROR")]
+        public void TheGdsLoggerLevelFromTheArgumentsSetsTheLog4NetAndEngineLevels(GdsLogLevel gdsLevel, LogLevel engineLevel, string log4NetLevel)
         {
             var hierarchy = (Hierarchy)LogManager.GetRepository();
-            hierarchy.Root.Level = hierarchy.LevelMap[log4NetLevel];
-            hierarchy.Configured = true;
+            var before = hierarchy.Root.Level;
             try
             {
-                var gdsLogger = new Logger();
+                var gdsLogger = new Logger { LogLevel = gdsLevel };
                 using (var adapter = new LoggerAdapter(gdsLogger))
                 {
-                    Assert.Equal(gdsLevel, gdsLogger.LogLevel);
+                    Assert.Equal(hierarchy.LevelMap[log4NetLevel], hierarchy.Root.Level);
                     Assert.Equal(engineLevel, adapter.LogLevel);
-                    gdsLogger.LogLevel = GdsLogLevel.Crash;
-                    Assert.Equal(LogLevel.Error, adapter.LogLevel);
+                    adapter.LogLevel = LogLevel.Information;
+                    Assert.Equal(GdsLogLevel.Info, gdsLogger.LogLevel);
+                    Assert.Equal(hierarchy.LevelMap["INFO"], hierarchy.Root.Level);
                 }
             }
             finally
             {
-                hierarchy.Configured = false;
+                hierarchy.Root.Level = before;
             }
         }
     }
