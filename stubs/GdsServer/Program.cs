@@ -310,16 +310,7 @@ namespace GdsServer
                 switch (words.FirstOrDefault())
                 {
                     case "set" when words.Length == 3:
-                        JToken value;
-                        try
-                        {
-                            value = JToken.Parse(words[2]);
-                        }
-                        catch (JsonException)
-                        {
-                            value = words[2];
-                        }
-
+                        JToken value = words[2];
                         lock (Sync)
                         {
                             var datapoint = Find(words[1], true);
