@@ -3,6 +3,7 @@ namespace LogicModule.Tests.Core
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.IO;
     using System.Linq;
     using System.Threading;
@@ -40,6 +41,7 @@ namespace LogicModule.Tests.Core
         [Parameter]
         public StringValueObject Type { get; private set; }
 
+        [Description("Leaves the output undefined until the next change.")]
         [Input]
         public BoolValueObject Request { get; private set; }
 

@@ -2,6 +2,7 @@ namespace LogicModule.Tests.Core
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using System.Runtime.Remoting;
     using System.Threading;
@@ -100,6 +101,20 @@ namespace LogicModule.Tests.Core
 
                 engine.Gds.Push("reset", "1");
                 Assert.Contains("\"Title\":\"\",\"Body\":\"\",\"Timestamp\":\"2024-01-02T03:04:25", fire());
+
+                // The GDS's date format does not follow the culture's calendar.
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+                try
+                {
+                    engine.Gds.Push("stamp", "2024-05-06 07:08:10");
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
+
+                Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 10), engine.Port("ts", "Value"));
             }
         }
 

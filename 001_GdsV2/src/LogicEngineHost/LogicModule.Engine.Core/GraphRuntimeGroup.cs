@@ -203,6 +203,12 @@ namespace LogicModule.Engine.Core
                 return value;
             }
 
+            var dictionary = value as IDictionary;
+            if (dictionary != null)
+            {
+                return dictionary.Keys.Cast<object>().ToDictionary(key => key.ToString(), key => ToCrossing(dictionary[key]));
+            }
+
             var enumerable = value as IEnumerable;
             if (enumerable != null)
             {

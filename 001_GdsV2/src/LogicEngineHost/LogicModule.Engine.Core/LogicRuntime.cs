@@ -73,17 +73,20 @@ namespace LogicModule.Engine.Core
             this.proxy = new EventProxy(this);
             this.CreateMainGroup();
 
-            var waitHandle = new ManualResetEvent(false);
-            EventHandler eventHandler = (sender, args) => waitHandle.Set();
-            this.EventProcessingPaused += eventHandler;
-            this.eventThread = new EventThread(logger, this.ProcessGraphRuntimes, "LogicRuntime EventLoop");
-
-            // Wait until the EventThread has started
-            bool eventThreadStarted = waitHandle.WaitOne(ThreadStartTimeout);
-            this.EventProcessingPaused -= eventHandler;
-            if (!eventThreadStarted)
+            using (var waitHandle = new ManualResetEvent(false))
             {
-                throw new LogicRuntimeException(LogMessages.EventThreadNotStarted);
+                EventHandler eventHandler = (sender, args) => waitHandle.Set();
+                this.EventProcessingPaused += eventHandler;
+                this.eventThread = new EventThread(logger, this.ProcessGraphRuntimes, "LogicRuntime EventLoop");
+
+                // Wait until the EventThread has started
+                bool eventThreadStarted = waitHandle.WaitOne(ThreadStartTimeout);
+                this.EventProcessingPaused -= eventHandler;
+                if (!eventThreadStarted)
+                {
+                    this.Dispose();
+                    throw new LogicRuntimeException(LogMessages.EventThreadNotStarted);
+                }
             }
         }
 
@@ -265,7 +268,7 @@ namespace LogicModule.Engine.Core
             if (disposing)
             {
                 this.eventThread.Dispose();
-                this.DisposeGraphs();
+                this.DisposeGraphs(false);
                 this.proxy.Dispose();
                 this.nodeContext.Dispose();
                 if (this.debugger != null)
@@ -325,7 +328,7 @@ namespace LogicModule.Engine.Core
             return graphRuntimeGroup;
         }
 
-        private void DisposeGraphs()
+        private void DisposeGraphs(bool createMainGroup = true)
         {
             foreach (var pair in this.groups)
             {
@@ -339,7 +342,10 @@ namespace LogicModule.Engine.Core
 
             this.groups.Clear();
 
-            this.CreateMainGroup();
+            if (createMainGroup)
+            {
+                this.CreateMainGroup();
+            }
         }
 
         private void RegisterGraph(LogicGraph newLogicGraph)
@@ -352,7 +358,10 @@ namespace LogicModule.Engine.Core
                     AppDomain.CurrentDomain.BaseDirectory,
                     null);
                 pair = new KeyValuePair<AppDomain, GraphRuntimeGroup>(appDomain, this.CreateGroup(appDomain));
-                this.groups.Add(pair);
+                lock (this.groups)
+                {
+                    this.groups.Add(pair);
+                }
             }
             else
             {
@@ -379,7 +388,13 @@ namespace LogicModule.Engine.Core
             do
             {
                 processing = GraphExecutionState.Idle;
-                foreach (KeyValuePair<AppDomain, GraphRuntimeGroup> pair in this.groups.ToArray())
+                KeyValuePair<AppDomain, GraphRuntimeGroup>[] groupsCopy;
+                lock (this.groups)
+                {
+                    groupsCopy = this.groups.ToArray();
+                }
+
+                foreach (KeyValuePair<AppDomain, GraphRuntimeGroup> pair in groupsCopy)
                 {
                     processing |= pair.Value.DoEvent();
                     if (this.debugger != null && this.debugger.IsPaused)

@@ -36,7 +36,7 @@ namespace LogicModule.Engine.Core
                 throw new ArgumentNullException("nodeTypeName", LogMessages.NodeTypeArgumentIsNull);
             }
 
-            Type type = Assembly.LoadFrom(assemblyPath).GetType(nodeTypeName);
+            Type type = Assembly.LoadFrom(assemblyPath).GetType(nodeTypeName, true);
             this.InitPorts(type);
         }
 
@@ -225,7 +225,7 @@ namespace LogicModule.Engine.Core
             {
                 var port = new Port();
 
-                object attribute = propertyInfo.GetCustomAttributes(true).FirstOrDefault();
+                object attribute = propertyInfo.GetCustomAttributes(typeof(PortAttribute), true).FirstOrDefault();
 
                 ParameterAttribute parameterAttribute = attribute as ParameterAttribute;
                 if (parameterAttribute != null)
@@ -280,12 +280,12 @@ namespace LogicModule.Engine.Core
                     return 0;
                 }
 
-                if (y <= 0)
+                if (y <= 0 && x > 0)
                 {
                     return -1;
                 }
 
-                if (x <= 0)
+                if (x <= 0 && y > 0)
                 {
                     return 1;
                 }

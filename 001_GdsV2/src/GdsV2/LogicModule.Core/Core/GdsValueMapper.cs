@@ -166,7 +166,7 @@ namespace LogicModule.Engine.Core
             const string DateTimeFormat = "yyyy-MM-dd HH:mm:ss";
             string format = portType.Name.ToUpperInvariant() == "DATE" ? DateFormat : DateTimeFormat;
             DateTime result;
-            if (!DateTime.TryParseExact(toParse, format, null, DateTimeStyles.AssumeLocal, out result))
+            if (!DateTime.TryParseExact(toParse, format, CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out result))
             {
                 return null;
             }

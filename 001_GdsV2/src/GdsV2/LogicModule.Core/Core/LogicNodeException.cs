@@ -30,6 +30,7 @@ namespace LogicModule.Engine.Core
         protected LogicNodeException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            this.Node = info.GetString("Node");
         }
 
         public string Node { get; private set; }
@@ -37,6 +38,7 @@ namespace LogicModule.Engine.Core
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
+            info.AddValue("Node", this.Node);
         }
     }
 }
