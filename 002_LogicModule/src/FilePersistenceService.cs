@@ -46,7 +46,7 @@ namespace LogicModule.Engine.Device
 		{
 			if (string.IsNullOrWhiteSpace(basePath))
 			{
-				throw new ArgumentNullException(basePath, "Project base directory was null");
+				throw new ArgumentNullException("basePath", "Project base directory was null");
 			}
 
 			if (!Directory.Exists(basePath))

@@ -297,16 +297,25 @@ namespace LogicModule.Engine.Device
 					{
 						if (pair.Value == null)
 						{
-							gdsConnection.DeleteAppValueAsync(pair.Key);
+							gdsConnection.DeleteAppValueAsync(pair.Key).Wait();
 						}
 						else
 						{
-							gdsConnection.SetAppValueAsync(pair.Key, pair.Value);
+							gdsConnection.SetAppValueAsync(pair.Key, pair.Value).Wait();
 						}
 					}
-					catch (GdsServerException e)
+					catch (Exception e) when (e is GdsServerException || e is AggregateException)
 					{
-						logger.LogError(null, Resources.CannotSetAppValue, e.Message);
+						logger.LogError(null, Resources.CannotSetAppValue, e.GetBaseException().Message);
+						lock (pendingChanges)
+						{
+							// Flush the change again next time, unless it has been changed or cleared meanwhile.
+							Tuple<string, bool> change;
+							if (pendingChanges.TryGetValue(pair.Key, out change) && !change.Item2)
+							{
+								pendingChanges[pair.Key] = Tuple.Create(pair.Value, true);
+							}
+						}
 					}
 				}
 				pending.Clear();
@@ -323,6 +332,9 @@ namespace LogicModule.Engine.Device
 			{
 				timer.Dispose();
 			}
+
+			gdsConnection.ValueChanged -= GdsConnectionOnValueChanged;
+			gdsConnection.StateChanged -= GdsConnectionOnStateChanged;
 
 			Flush();
 

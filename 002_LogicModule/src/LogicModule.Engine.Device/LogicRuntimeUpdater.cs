@@ -157,6 +157,11 @@ namespace LogicModule.Engine.Device
                 gdsProtocol.ReportConfigurationState(true, string.Empty);
                 logger.LogInfo(null, Resources.ConfigurationDataLoaded, graphCount, nodeCount, nodePackages.Count);
             }
+            else
+            {
+                // Graphs added before the failure stay unstarted.
+                graphCount = 0;
+            }
 
             if (reloadEngine)
             {
@@ -323,7 +328,7 @@ namespace LogicModule.Engine.Device
             bool wait = gdsProtocol.SetEventTypeAsync(EventType.RequestResponse).Wait(TimeSpan.FromSeconds(10));
             logger.LogDebug(null, wait ? Resources.AfterEventFilter : Resources.EventFilterTimeout);
             }
-            catch (GdsServerException)
+            catch (Exception e) when (e is GdsServerException || e is AggregateException)
             {
                 logger.LogDebug(null, Resources.EventFilterError);
             }

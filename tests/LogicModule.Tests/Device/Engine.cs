@@ -58,6 +58,9 @@ namespace LogicModule.Tests.Device
 
         public string ConfigurationPath { get; set; }
 
+        /// <summary>Gets or sets the command whose requests are answered with an error.</summary>
+        public string Refused { get; set; }
+
         public ConcurrentQueue<string> Log { get; } = new ConcurrentQueue<string>();
 
         public int Count(string command)
@@ -146,7 +149,7 @@ namespace LogicModule.Tests.Device
                     break;
             }
 
-            this.Feed("response#" + new JObject { ["request_id"] = body["request_id"], ["command"] = command, ["error"] = null, ["result"] = result });
+            this.Feed("response#" + new JObject { ["request_id"] = body["request_id"], ["command"] = command, ["error"] = command == this.Refused ? "refused" : null, ["result"] = result });
         }
 
         public void Connect(string host, int port)

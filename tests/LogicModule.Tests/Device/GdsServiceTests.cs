@@ -73,7 +73,11 @@ namespace LogicModule.Tests.Device
                 this.service.Flush();
                 Assert.False(this.gds.Sends("set_app_value"));
 
+                this.gds.Refused = "set_app_value";
                 await this.service.SetAppValueAsync("c", "3");
+                this.service.Flush();
+                Assert.Equal("c", (string)this.gds.Next("set_app_value")["key"]);
+                this.gds.Refused = null;
             }
 
             Assert.Equal("c", (string)this.gds.Next("set_app_value")["key"]);

@@ -12,11 +12,14 @@ namespace LogicModule.Tests.Device
     [Collection("Device")]
     public class LogicRuntimeUpdaterTests
     {
-        [Fact]
-        public void RegistrationLoadsAndStartsTheConfigurationChosenThroughTheDeviceTiles()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("set_event_type")]
+        public void RegistrationLoadsAndStartsTheConfigurationChosenThroughTheDeviceTiles(string refused)
         {
             using (var engine = new Engine())
             {
+                engine.Gds.Refused = refused;
                 engine.Gds.DeviceConfig["DeviceName"] = "kitchen";
                 engine.Gds.DeviceConfig["SyslogSeverity"] = "7";
 
@@ -73,6 +76,10 @@ namespace LogicModule.Tests.Device
                 Assert.Empty(engine.Runtime.NodeRuntimes);
                 Assert.True(SpinWait.SpinUntil(() => engine.Protocol.LoadedTime == null, FakeGds.Wait));
                 Assert.Equal(appDomain == 0, engine.Restarts.Wait(0));
+
+                var truncated = Configuration.Write(engine.Directory, 1, appDomain: appDomain);
+                File.WriteAllText(Path.Combine(truncated, "graphs/door.bin"), "[{\"PageName\":\"Door\",\"Nodes\":[{\"Config\":{\"a\":1");
+                Assert.False((bool)engine.Change(truncated)["success"]);
             }
         }
 

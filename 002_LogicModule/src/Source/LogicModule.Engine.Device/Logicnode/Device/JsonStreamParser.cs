@@ -17,7 +17,7 @@ namespace LogicModule.Engine.Device
         /// <param name="textReader">The input reader.</param>
         public JsonStreamParser(TextReader textReader)
         {
-            this.Reader = new JsonTextReader(textReader);
+            this.Reader = new EndCheckingJsonTextReader(textReader);
         }
 
         /// <summary>
@@ -147,6 +147,28 @@ namespace LogicModule.Engine.Device
             {
                 ((IDisposable)this.Reader).Dispose();
                 this.Reader = null;
+            }
+        }
+
+        /// <summary>
+        /// A reader that throws when the input ends inside an array or object, as the read loops wait for its end.
+        /// </summary>
+        private sealed class EndCheckingJsonTextReader : JsonTextReader
+        {
+            public EndCheckingJsonTextReader(TextReader textReader)
+                : base(textReader)
+            {
+            }
+
+            public override bool Read()
+            {
+                bool read = base.Read();
+                if (!read && this.Depth > 0)
+                {
+                    throw new EndOfStreamException();
+                }
+
+                return read;
             }
         }
     }

@@ -105,7 +105,7 @@ namespace LogicModule.Engine.Device
                         }
                         catch (ArchiveException e)
                         {
-                            throw new NodePackageException(string.Format(CultureInfo.InvariantCulture, Resources.NodeArchiveError, nodePackage.FilePath, string.Empty, string.Empty, e));
+                            throw new NodePackageException(string.Format(CultureInfo.InvariantCulture, Resources.NodeArchiveError, nodePackage.FilePath, string.Empty, string.Empty, e), e);
                         }
 
                         if (nodePackage.License != LicenseModel.LogicNode)
