@@ -182,6 +182,11 @@ namespace LogicModule.Tests.ObjectModel
             Assert.NotNull(args);
             Assert.True(point.ValueEquals(new Dictionary<string, object> { { "X", 7 }, { "On", true } }));
             Assert.False(point.ValueEquals(new Dictionary<string, object> { { "X", 7 }, { "On", true }, { "Z", 1 } }));
+
+            // A refused value leaves the struct following its members.
+            Assert.Throws<ArgumentException>(() => ((IValueObject)point).Value = "5");
+            point.Members["X"].Value = 8;
+            Assert.Equal(8, point.Value["X"]);
         }
 
         [Theory]

@@ -116,7 +116,7 @@ namespace LogicModule.ObjectModel.TypeSystem
                             convertedValue.Length,
                             this.MaxLength,
                             this.PortType.Name,
-                            this.Value);
+                            convertedValue);
 
                         this.ThrowRangeException(errMsg);
                     }

@@ -60,34 +60,40 @@ namespace LogicModule.ObjectModel.TypeSystem
                 {
                     suppressValueSet = true;
 
-                    if (value != null)
+                    try
                     {
-                        var valueDictionary = value as IDictionary<string, object>;
-
-                        if (valueDictionary == null)
+                        if (value != null)
                         {
-                            throw new ArgumentException("The value for a StructValueObject is not convertable to IDictionary<string,object>", "value");
-                        }
+                            var valueDictionary = value as IDictionary<string, object>;
 
-                        foreach (var kvp in Members)
-                        {
-                            object valueForKey;
-                            if (valueDictionary.TryGetValue(kvp.Key, out valueForKey))
+                            if (valueDictionary == null)
                             {
-                                kvp.Value.Value = valueForKey;
+                                throw new ArgumentException("The value for a StructValueObject is not convertable to IDictionary<string,object>", "value");
+                            }
+
+                            foreach (var kvp in Members)
+                            {
+                                object valueForKey;
+                                if (valueDictionary.TryGetValue(kvp.Key, out valueForKey))
+                                {
+                                    kvp.Value.Value = valueForKey;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            // Null was passed, clear all members.
+                            foreach (var kvp in Members)
+                            {
+                                kvp.Value.Value = null;
                             }
                         }
                     }
-                    else
+                    finally
                     {
-                        // Null was passed, clear all members.
-                        foreach (var kvp in Members)
-                        {
-                            kvp.Value.Value = null;
-                        }
+                        suppressValueSet = false;
                     }
 
-                    suppressValueSet = false;
                     base.Value = value;
                 }
             }
@@ -107,7 +113,7 @@ namespace LogicModule.ObjectModel.TypeSystem
                 return null;
             }
 
-            return Members.ToDictionary(pair => pair.Key, pair => pair.Value.Validate(newValue[pair.Key]));
+            return Members.ToDictionary(pair => pair.Key, pair => newValue.ContainsKey(pair.Key) ? pair.Value.Validate(newValue[pair.Key]) : pair.Value.Value);
         }
 
         /// <summary>
