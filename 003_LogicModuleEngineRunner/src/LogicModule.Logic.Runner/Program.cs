@@ -119,7 +119,12 @@ namespace LogicModule.Engine.Runner
 
                         gdsConnection.Disconnected += (sender, args) => SetHandle(exitHandle, logicEngineLogger, LogMessages.GdsDisconnect);
                 
-                        Console.CancelKeyPress += (sender, args) => SetHandle(exitHandle, logicEngineLogger, LogMessages.CancelKeyPressed);
+                        Console.CancelKeyPress += (sender, args) =>
+                        {
+                            // Let the main thread stop the engine: unregister, dispose and disconnect.
+                            args.Cancel = true;
+                            SetHandle(exitHandle, logicEngineLogger, LogMessages.CancelKeyPressed);
+                        };
 
                         gdsClientProtocol.Registered += (sender, args) => logger.LogGdsSyslog(LogMessages.LogicEngineStarted);
 
@@ -243,6 +248,7 @@ namespace LogicModule.Engine.Runner
                     else
                     {
                         SetHandle(exitHandle, logger, LogMessages.IpcServerErrorResponse);
+                        wait.Set();
                     }
                 };
                 ipcClient.ResponseReceived += registerResponse;
@@ -253,8 +259,11 @@ namespace LogicModule.Engine.Runner
                 }
 
                 ipcClient.ResponseReceived -= registerResponse;
-                ipcClient.ReportStatus(IpcStatus.Ok);
-                logger.LogInfo(null, LogMessages.IpcServerRegistered);
+                if (!exitHandle.WaitOne(0))
+                {
+                    ipcClient.ReportStatus(IpcStatus.Ok);
+                    logger.LogInfo(null, LogMessages.IpcServerRegistered);
+                }
             }
         }
 
