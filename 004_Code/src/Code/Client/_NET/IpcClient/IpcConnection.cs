@@ -31,6 +31,11 @@ namespace LogicModule.GdsClient
 
         public string Receive()
         {
+            if (this.udpClient == null)
+            {
+                throw new ObjectDisposedException(this.GetType().Name);
+            }
+
             var sender = new IPEndPoint(IPAddress.Loopback, 0);
             var data = this.udpClient.Receive(ref sender);
 

@@ -110,7 +110,7 @@ namespace LogicModule.GdsClient
     
         public void LogGdsSyslog(string message)
         {
-            this.gdsClientProtocol.Log(GdsLogLevel.Info, message, true);
+            this.gdsClientProtocol?.Log(GdsLogLevel.Info, message, true);
         }
 
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "Failure to log to GDS should not crash the application. We catch this exception and log it to a file.")]
