@@ -46,11 +46,11 @@ package() {
     (cd "$dir" && zip -q "$out/$uri/logicnodecollection/package.zip" $files Signed.xml)
 }
 
-helpers=$top/005_LogicModuleNodesHelpers/bin/Debug/net48/LogicModule.Nodes.Helpers.dll
+helpers=$top/src/LogicModule.Nodes.Helpers/bin/Debug/net48/LogicModule.Nodes.Helpers.dll
 package packages/g1 Selsatia '{"Type":"Selsatia.Logic.G1Nodes.DoorcomStateNode"},{"Type":"Selsatia.Logic.G1Nodes.NotificationNode"}' \
-    "$top/007_Nodes/bin/Debug/net48/LogicModule.Nodes.dll" "$helpers"
+    "$top/src/LogicModule.Nodes/bin/Debug/net48/LogicModule.Nodes.dll" "$helpers"
 package packages/torredex LogicModule '{"Type":"LogicModule.Nodes.Torredex"}' \
-    "$top/008_LogicModuleNodesTorredex/bin/Debug/net48/LogicModule.Nodes.Torredex.dll" "$helpers"
+    "$top/src/LogicModule.Nodes.Torredex/bin/Debug/net48/LogicModule.Nodes.Torredex.dll" "$helpers"
 
 mkdir -p "$out/graphs" "$out/roots" "$out/logic/1/devicetiles"
 echo '<conf:Tile><conf:TableOfContents>home</conf:TableOfContents><conf:LogicalName>home</conf:LogicalName><conf:Name>home</conf:Name></conf:Tile>' > "$out/logic/1/devicetiles/home.xml"
