@@ -31,7 +31,7 @@ namespace LogicModule.ObjectModel.TypeSystem
         /// <returns>Converted and validated value.</returns>
         public override object Validate(object value)
         {
-            return NumericValidate(value, (value1, culture) => TypeConversion.ConvertToByte(value1));
+            return NumericValidate(value, (input, culture) => TypeConversion.ConvertToByte(input));
         }
     }
 }

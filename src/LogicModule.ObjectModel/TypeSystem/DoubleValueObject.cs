@@ -20,7 +20,7 @@ namespace LogicModule.ObjectModel.TypeSystem
         /// <returns>Converted and validated value.</returns>
         public override object Validate(object value)
         {
-            return NumericValidate(value, (value1, culture) => TypeConversion.ConvertToDouble(value1));
+            return NumericValidate(value, (input, culture) => TypeConversion.ConvertToDouble(input));
         }
     }
 }

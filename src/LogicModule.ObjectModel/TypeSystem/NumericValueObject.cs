@@ -223,24 +223,24 @@ namespace LogicModule.ObjectModel.TypeSystem
         /// </summary>
         protected static class ConversionFunctions
         {
-            internal static decimal CatchDoubleRange<T>(T min, T max, object value) where T : IConvertible, IComparable
+            internal static decimal CatchDoubleRange<TBound>(TBound min, TBound max, object value) where TBound : IConvertible, IComparable
             {
                 double result = CompareHelper<double>.Max(CompareHelper<double>.Min(Convert.ToDouble(max, CultureInfo.InvariantCulture), TypeConversion.ConvertToDouble(value)), Convert.ToDouble(min, CultureInfo.InvariantCulture));
                 return Math.Max(Convert.ToDecimal(min, CultureInfo.InvariantCulture), Math.Min(Convert.ToDecimal(max, CultureInfo.InvariantCulture), Convert.ToDecimal(result)));
             }
 
             [SuppressMessage("Microsoft.Usage", "CA1801:ReviewUnusedParameters", MessageId = "min", Justification = "Do not narrow negative values to ulong.")]
-            internal static ulong CatchULongRange<T>(T min, T max, object value) where T : IConvertible, IComparable
+            internal static ulong CatchULongRange<TBound>(TBound min, TBound max, object value) where TBound : IConvertible, IComparable
             {
                 return CompareHelper<ulong>.Min(Convert.ToUInt64(max, CultureInfo.InvariantCulture), TypeConversion.ConvertToUInt64(value));
             }
 
-            internal static long CatchLongRange<T>(T min, T max, object value) where T : IConvertible, IComparable
+            internal static long CatchLongRange<TBound>(TBound min, TBound max, object value) where TBound : IConvertible, IComparable
             {
                 return CompareHelper<long>.Max(CompareHelper<long>.Min(Convert.ToInt64(max, CultureInfo.InvariantCulture), TypeConversion.ConvertToInt64(value)), Convert.ToInt64(min, CultureInfo.InvariantCulture));
             }
 
-            internal static int CatchIntRange<T>(T min, T max, object value) where T : IConvertible, IComparable
+            internal static int CatchIntRange<TBound>(TBound min, TBound max, object value) where TBound : IConvertible, IComparable
             {
                 return CompareHelper<int>.Max(CompareHelper<int>.Min(Convert.ToInt32(max, CultureInfo.InvariantCulture), TypeConversion.ConvertToInt32(value)), Convert.ToInt32(min, CultureInfo.InvariantCulture));
             }

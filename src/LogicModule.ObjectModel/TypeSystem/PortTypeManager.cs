@@ -21,42 +21,42 @@ namespace LogicModule.ObjectModel.TypeSystem
         private IDictionary<Type, Func<PortTypeDefinition, IPortType, IPortType>> FactoryMethods => factoryMethods ?? 
             (factoryMethods = new Dictionary<Type, Func<PortTypeDefinition, IPortType, IPortType>>
             {
-                {typeof(BooleanPortTypeDefinition), (definition, portType) => new BoolPortType(definition.Name, portType)},
-                {typeof(AnyPortTypeDefinition), (definition, portType) => new AnyPortType(definition.Name)},
-                {typeof(DoublePortTypeDefinition), (definition, portType) => new DoublePortType(definition.Name, portType)},
-                {typeof(ULongPortTypeDefinition), (definition, portType) => new ULongPortType(definition.Name, portType)},
-                {typeof(LongPortTypeDefinition), (definition, portType) => new LongPortType(definition.Name, portType)},
-                {typeof(IntPortTypeDefinition), (definition, portType) => new IntPortType(definition.Name, portType)},
-                {typeof(UIntPortTypeDefinition), (definition, portType) => new UIntPortType(definition.Name, portType)},
-                {typeof(UShortPortTypeDefinition), (definition, portType) => new UShortPortType(definition.Name, portType)},
-                {typeof(BytePortTypeDefinition), (definition, portType) => new BytePortType(definition.Name, portType)},
-                {typeof(StringPortTypeDefinition), (definition, portType) => new StringPortType(definition.Name, portType, int.MaxValue)},
-                {typeof(StructPortTypeDefinition), (definition, portType) => CreateStructType((StructPortTypeDefinition)definition, portType)},
-                {typeof(EnumPortTypeDefinition), (definition, portType) => new EnumPortType(definition.Name, portType, ((EnumPortTypeDefinition)definition).AllowedValues)},
-                {typeof(DateTimePortTypeDefinition), (definition, portType) => new DateTimePortType(definition.Name, portType)},
-                {typeof(TimeSpanPortTypeDefinition), (definition, portType) => new TimeSpanPortType(definition.Name, portType)}
+                {typeof(BooleanPortTypeDefinition), (definition, baseType) => new BoolPortType(definition.Name, baseType)},
+                {typeof(AnyPortTypeDefinition), (definition, baseType) => new AnyPortType(definition.Name)},
+                {typeof(DoublePortTypeDefinition), (definition, baseType) => new DoublePortType(definition.Name, baseType)},
+                {typeof(ULongPortTypeDefinition), (definition, baseType) => new ULongPortType(definition.Name, baseType)},
+                {typeof(LongPortTypeDefinition), (definition, baseType) => new LongPortType(definition.Name, baseType)},
+                {typeof(IntPortTypeDefinition), (definition, baseType) => new IntPortType(definition.Name, baseType)},
+                {typeof(UIntPortTypeDefinition), (definition, baseType) => new UIntPortType(definition.Name, baseType)},
+                {typeof(UShortPortTypeDefinition), (definition, baseType) => new UShortPortType(definition.Name, baseType)},
+                {typeof(BytePortTypeDefinition), (definition, baseType) => new BytePortType(definition.Name, baseType)},
+                {typeof(StringPortTypeDefinition), (definition, baseType) => new StringPortType(definition.Name, baseType, int.MaxValue)},
+                {typeof(StructPortTypeDefinition), (definition, baseType) => CreateStructType((StructPortTypeDefinition)definition, baseType)},
+                {typeof(EnumPortTypeDefinition), (definition, baseType) => new EnumPortType(definition.Name, baseType, ((EnumPortTypeDefinition)definition).AllowedValues)},
+                {typeof(DateTimePortTypeDefinition), (definition, baseType) => new DateTimePortType(definition.Name, baseType)},
+                {typeof(TimeSpanPortTypeDefinition), (definition, baseType) => new TimeSpanPortType(definition.Name, baseType)}
                 
             });
 
 
         public PortTypeManager()
         {
-            var portType = new AnyPortType("ANY");
-            AddType(portType);
+            var anyPortType = new AnyPortType("ANY");
+            AddType(anyPortType);
 
-            var boolPortType = new BoolPortType("BINARY", portType);
+            var binaryPortType = new BoolPortType("BINARY", anyPortType);
+            AddType(binaryPortType);
+
+            var boolPortType = new BoolPortType("BOOL", binaryPortType);
             AddType(boolPortType);
 
-            var ibool = new BoolPortType("BOOL", boolPortType);
-            AddType(ibool);
-
-            var switchPortType = new BoolPortType("SWITCH", boolPortType);
+            var switchPortType = new BoolPortType("SWITCH", binaryPortType);
             AddType(switchPortType);
 
-            var updownPortType = new BoolPortType("UPDOWN", boolPortType);
+            var updownPortType = new BoolPortType("UPDOWN", binaryPortType);
             AddType(updownPortType);
 
-            var numberPortType = new DoublePortType("NUMBER", portType);
+            var numberPortType = new DoublePortType("NUMBER", anyPortType);
             AddType(numberPortType);
 
             var floatPortType = new DoublePortType("FLOAT", numberPortType);
@@ -77,8 +77,8 @@ namespace LogicModule.ObjectModel.TypeSystem
             var bytePortType = new BytePortType("BYTE", integerPortType);
             AddType(bytePortType);
 
-            var shortPortType = new UShortPortType("WORD", integerPortType);
-            AddType(shortPortType);
+            var ushortPortType = new UShortPortType("WORD", integerPortType);
+            AddType(ushortPortType);
             
             var uintPortType = new UIntPortType("DWORD", integerPortType);
             AddType(uintPortType);
@@ -95,16 +95,16 @@ namespace LogicModule.ObjectModel.TypeSystem
             var timePortType = new TimeSpanPortType("TIME", timeSpanPortType);
             AddType(timePortType);
 
-            var datePortType = new DateTimePortType("DATE", portType);
+            var datePortType = new DateTimePortType("DATE", anyPortType);
             AddType(datePortType);
 
             var dateTimePortType = new DateTimePortType("DATETIME", datePortType);
             AddType(dateTimePortType);
 
-            var stringPortType = new StringPortType("STRING", portType, int.MaxValue);
+            var stringPortType = new StringPortType("STRING", anyPortType, int.MaxValue);
             AddType(stringPortType);
 
-            var dataPointPortType = new DataPointPortType("DATAPOINT", portType);
+            var dataPointPortType = new DataPointPortType("DATAPOINT", anyPortType);
             AddType(dataPointPortType);
         }
 
@@ -130,11 +130,11 @@ namespace LogicModule.ObjectModel.TypeSystem
                 throw new ArgumentException("Unknown type requested: " + typeName);
             }
             
-            var valueobject = type.CreateInstance();
-            valueobject.Name = name;
-            valueobject.Value = defaultValue;
+            var valueObject = type.CreateInstance();
+            valueObject.Name = name;
+            valueObject.Value = defaultValue;
 
-            return valueobject;
+            return valueObject;
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace LogicModule.ObjectModel.TypeSystem
             types.Add(type.Name, type);
         }
 
-        private IPortType CreateStructType(StructPortTypeDefinition definition, IPortType basetype)
+        private IPortType CreateStructType(StructPortTypeDefinition definition, IPortType baseType)
         {
             IDictionary<string, IPortType> members = new Dictionary<string, IPortType>();
             foreach (var member in definition.Members)
@@ -210,7 +210,7 @@ namespace LogicModule.ObjectModel.TypeSystem
                 members.Add(member.Key, GetPortType(member.Value));
             }
 
-            return new StructPortType(definition.Name, basetype, members);
+            return new StructPortType(definition.Name, baseType, members);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace LogicModule.ObjectModel.TypeSystem
             {
                 ThrowConversionException(value);
             }
-            return NumericValidate(value, (value1, culture) => TypeConversion.ConvertToTimeSpan(value1));
+            return NumericValidate(value, (input, culture) => TypeConversion.ConvertToTimeSpan(input));
         }
     }
 }

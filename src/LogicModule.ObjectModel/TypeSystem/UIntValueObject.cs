@@ -28,10 +28,10 @@ namespace LogicModule.ObjectModel.TypeSystem
         /// </summary>
         /// <param name="value">Value to be converted to native type and validated.</param>
         /// <returns>Converted and validated value.</returns>
-        /// <exception cref="ModuleException" />
+        /// <exception cref="ValueObjectOutOfRangeException" />
         public override object Validate(object value)
         {
-            return NumericValidate(value, (value1, culture) => TypeConversion.ConvertToUInt32(value1));
+            return NumericValidate(value, (input, culture) => TypeConversion.ConvertToUInt32(input));
         }
     }
 }

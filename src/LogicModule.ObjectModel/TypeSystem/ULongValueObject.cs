@@ -29,7 +29,7 @@ namespace LogicModule.ObjectModel.TypeSystem
         /// <returns>Converted and validated value.</returns>
         public override object Validate(object value)
         {
-            return NumericValidate(value, (value1, culture) => TypeConversion.ConvertToUInt64(value1));
+            return NumericValidate(value, (input, culture) => TypeConversion.ConvertToUInt64(input));
         }
     }
 }

@@ -43,7 +43,6 @@ namespace LogicModule.ObjectModel.TypeSystem
         /// </summary>
         /// <param name="value">Value to be converted to native type and validated.</param>
         /// <returns>Converted and validated value.</returns>
-        /// <exception cref="ModuleException" />
         public override object Validate(object value)
         {
             return null;

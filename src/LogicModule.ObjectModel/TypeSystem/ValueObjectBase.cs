@@ -175,11 +175,11 @@ namespace LogicModule.ObjectModel.TypeSystem
                 catch (InvalidCastException)
                 {
                     // Swallow the exception and return the null value object.
-                    return (default(T?));
+                    return default(T?);
                 }
             }
 
-            return (default(T?));
+            return default(T?);
         }
 
         /// <summary>
