@@ -134,9 +134,9 @@ namespace LogicModule.GdsClient
             return this.Request("set_device_config", new JObject { ["values"] = config });
         }
 
-        public Task<string> GetDeviceConfigValueAsync(string value)
+        public Task<string> GetDeviceConfigValueAsync(string key)
         {
-            return Then(this.Request("get_device_config", new JObject { ["keys"] = new JArray(value) }), result => (string)result[value]);
+            return Then(this.Request("get_device_config", new JObject { ["keys"] = new JArray(key) }), result => (string)result[key]);
         }
 
         public Task<IDictionary<string, string>> GetDeviceConfigValuesAsync(ICollection<string> keys)

@@ -97,7 +97,7 @@ namespace LogicModule.GdsClient
         /// Returns the device config value from this logic module's identifier
         /// Valid values see: HeartbeatClient.GetDeviceConfigAsync()
         /// </summary>
-        Task<string> GetDeviceConfigValueAsync(string value);
+        Task<string> GetDeviceConfigValueAsync(string key);
 
         /// <summary>
         /// Returns the device config values for the specified keys.

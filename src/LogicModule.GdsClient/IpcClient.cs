@@ -114,7 +114,7 @@ namespace LogicModule.GdsClient
             }
         }
 
-        [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "Error handling should be uniform over the class implementation, see StartReceiving()")] 
+        [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "Error handling should be uniform over the class implementation, see ReceiveLoop()")] 
         private void Send(string command, params object[] args)
         {
             var message = new StringBuilder(SelsatiaIpcPrefixWithVersion);
@@ -154,7 +154,7 @@ namespace LogicModule.GdsClient
                 }
                 catch (System.Net.Sockets.SocketException ex)
                 {
-                    if (ex.ErrorCode != 10060)
+                    if (ex.ErrorCode != (int)System.Net.Sockets.SocketError.TimedOut)
                     {
                         this.OnEvent(this.ErrorOccurred, new ErrorEventArgs(ex));
                     }

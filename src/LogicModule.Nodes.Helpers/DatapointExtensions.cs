@@ -18,8 +18,7 @@ namespace LogicModule.Nodes.Helpers
             {
                 DataPoint datapointValue = datapoint;
                 IValueObject convertedValue = typeService.CreateValueObject(datapointValue.PortType, name, null);
-                var dictionary = datapointValue.Metadata;
-                convertedValue.ApplyMetadata(dictionary);
+                convertedValue.ApplyMetadata(datapointValue.Metadata);
 
                 return convertedValue;
             }

@@ -181,9 +181,9 @@ namespace LogicModule.Nodes.Helpers
                     return;
                 }
 
-                bool needsDeactvateValue = args.NewValue.Equals(DeactivateOption.AbortAndSend) || args.NewValue.Equals(DeactivateOption.PauseAndSend);
+                bool needsDeactivateValue = args.NewValue.Equals(DeactivateOption.AbortAndSend) || args.NewValue.Equals(DeactivateOption.PauseAndSend);
 
-                self.DeactivateValue = (T) (needsDeactvateValue ? typeService.CreateValueObject(portTypeName, "DeactivateValue", defaultDeactivateValue) : null);
+                self.DeactivateValue = (T) (needsDeactivateValue ? typeService.CreateValueObject(portTypeName, "DeactivateValue", defaultDeactivateValue) : null);
 
                 if (valuePortChangedCallback != null)
                 {

@@ -268,7 +268,7 @@ namespace Selsatia.Logic.G1Nodes
                             return (int)fixedColor;
                         break;
                     case LedSelectionEnum.LedSelectionSingle:
-                        return (int)LedValue.Value;
+                        return LedValue.Value;
                     case LedSelectionEnum.LedSelectionMulti:
                         return (LedRed.Value ? 1 : 0) +
                             (LedGreen.Value ? 2 : 0) +
