@@ -37,13 +37,13 @@ namespace LogicModule.Engine.Core
                 this.eventQueue.AddLast(eventArgs);
             }
 
-            OutputChangedEventArgs toEnqueue = null;
+            OutputChangedEventArgs droppedEvent = null;
             if (this.maxQueueLength > 0 && this.eventQueue.Count > this.maxQueueLength)
             {
-                toEnqueue = this.RemoveFirst();
+                droppedEvent = this.RemoveFirst();
             }
 
-            return toEnqueue;
+            return droppedEvent;
         }
 
         public OutputChangedEventArgs Dequeue()

@@ -203,17 +203,17 @@ namespace LogicModule.Engine.Core
 
             OutputChangedEventArgs eventArgs = null;
 
-            var graphEvent = LogicGraphState.None;
+            var graphState = LogicGraphState.None;
             lock (this.eventQueue)
             {
                 if (this.eventQueue.IsBlocked)
                 {
                     // Currently blocked, wait until next execution.
-                    graphEvent = LogicGraphState.Blocked;
+                    graphState = LogicGraphState.Blocked;
                 }
                 else if (this.eventQueue.Count == 0 && !this.pending)
                 {
-                    graphEvent = LogicGraphState.EmptyQueue;
+                    graphState = LogicGraphState.EmptyQueue;
                 }
                 else if (!this.pending)
                 {
@@ -221,9 +221,9 @@ namespace LogicModule.Engine.Core
                 }
             }
 
-            if (graphEvent != LogicGraphState.None)
+            if (graphState != LogicGraphState.None)
             {
-                this.ReportState(graphEvent);
+                this.ReportState(graphState);
                 return GraphExecutionState.Idle;
             }
 
@@ -267,9 +267,9 @@ namespace LogicModule.Engine.Core
             {
                 this.debugger = null;
 
-                foreach (var nr in this.nodeRuntimes.Select(pair => pair.Value))
+                foreach (var nodeRuntime in this.nodeRuntimes.Select(pair => pair.Value))
                 {
-                    nr.Dispose();
+                    nodeRuntime.Dispose();
                 }
 
                 if (this.nodeRuntimes != null)

@@ -21,7 +21,7 @@ namespace LogicModule.Engine.Core
         private static readonly string GraphRuntimeGroupAssemblyName = typeof(GraphRuntimeGroup).Assembly.FullName;
         private static readonly string GraphRuntimeGroupTypeName = typeof(GraphRuntimeGroup).FullName;
 
-        private readonly INodeContextFactory nodeContext;
+        private readonly INodeContextFactory nodeContextFactory;
         private readonly INodeExtractor nodeExtractor;
         private readonly ILogger logger;
         private readonly List<KeyValuePair<AppDomain, GraphRuntimeGroup>> groups = new List<KeyValuePair<AppDomain, GraphRuntimeGroup>>();
@@ -63,7 +63,7 @@ namespace LogicModule.Engine.Core
             }
 
             this.maxQueueLength = maxQueueLength;
-            this.nodeContext = context;
+            this.nodeContextFactory = context;
             this.nodeExtractor = nodeExtractor;
             this.logger = logger;
             this.gdsAdapter = gdsAdapter;
@@ -97,12 +97,12 @@ namespace LogicModule.Engine.Core
         /// <param name="logger">The logger.</param>
         /// <param name="nodeExtractor">The node extractor.</param>
         /// <param name="gdsAdapter">The GDS adapter. Use this parameter to fine tune the parallelism of requests to a GDS device.</param>
-        /// <param name="maxGraphLength">The maximum length of the event queue per logic graph. Set to 0 for unlimited length.</param>
+        /// <param name="maxQueueLength">The maximum length of the event queue per logic graph. Set to 0 for unlimited length.</param>
         /// <param name="nodeEventsEnabled">Set it to <c>true</c> to enable node runtime event creation, otherwise set it to <c>false</c>.</param>
         /// <exception cref="ArgumentNullException">One of the parameter is null.</exception>
         /// <exception cref="LogicRuntimeException">The EventThread was not started in a given timespan.</exception>
-        public LogicRuntime(INodeContextFactory context, ILogger logger, INodeExtractor nodeExtractor, IGdsAdapter gdsAdapter, int maxGraphLength, bool nodeEventsEnabled)
-            : this(context, logger, nodeExtractor, gdsAdapter, null, maxGraphLength, nodeEventsEnabled)
+        public LogicRuntime(INodeContextFactory context, ILogger logger, INodeExtractor nodeExtractor, IGdsAdapter gdsAdapter, int maxQueueLength, bool nodeEventsEnabled)
+            : this(context, logger, nodeExtractor, gdsAdapter, null, maxQueueLength, nodeEventsEnabled)
         {
         }
 
@@ -270,7 +270,7 @@ namespace LogicModule.Engine.Core
                 this.eventThread.Dispose();
                 this.DisposeGraphs(false);
                 this.proxy.Dispose();
-                this.nodeContext.Dispose();
+                this.nodeContextFactory.Dispose();
                 if (this.debugger != null)
                 {
                     this.debugger.Dispose();
@@ -321,7 +321,7 @@ namespace LogicModule.Engine.Core
                 false,
                 BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance,
                 null,
-                new object[] { this.nodeContext, this.nodeExtractor, this.logger, this.gdsAdapter, this.debugger, this.maxQueueLength, this.nodeEventsEnabled },
+                new object[] { this.nodeContextFactory, this.nodeExtractor, this.logger, this.gdsAdapter, this.debugger, this.maxQueueLength, this.nodeEventsEnabled },
                 null,
                 null);
             graphRuntimeGroup.EventQueued += this.proxy.TriggerEventQueueIfPaused;
@@ -371,12 +371,12 @@ namespace LogicModule.Engine.Core
             pair.Value.RegisterGraph(newLogicGraph);
         }
 
-        private void DebuggerOnSteppedNext(string lastnode)
+        private void DebuggerOnSteppedNext(string lastPausedNode)
         {
             // Activate all nodes and let the event queue run.
             foreach (var pair in this.groups)
             {
-                pair.Value.TriggerGraphWithNode(lastnode);
+                pair.Value.TriggerGraphWithNode(lastPausedNode);
             }
 
             this.OnEventProcessingPaused();
@@ -462,7 +462,7 @@ namespace LogicModule.Engine.Core
             {
                 this.debugListener = debugListener;
                 this.runtime = runtime;
-                this.debugListener.SteppedNext += this.FireSteppNext;
+                this.debugListener.SteppedNext += this.OnSteppedNext;
             }
 
             /// <summary>
@@ -503,10 +503,10 @@ namespace LogicModule.Engine.Core
             protected override void Dispose(bool disposing)
             {
                 base.Dispose(disposing);
-                this.debugListener.SteppedNext -= this.FireSteppNext;
+                this.debugListener.SteppedNext -= this.OnSteppedNext;
             }
 
-            private void FireSteppNext(object sender, EventArgs args)
+            private void OnSteppedNext(object sender, EventArgs args)
             {
                 string localLastPausedNode = this.lastPausedNode;
                 this.lastPausedNode = null;
