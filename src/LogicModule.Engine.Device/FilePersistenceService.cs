@@ -71,13 +71,13 @@ namespace LogicModule.Engine.Device
 			//Load rootFile
 			const string logic = "logic";//(do not convert to resource)
 			string logicPath = PrependBasePath(logic);
-			string[] di = Directory.GetDirectories(logicPath);
-			if (di.Length == 0)
+			string[] logicDirectories = Directory.GetDirectories(logicPath);
+			if (logicDirectories.Length == 0)
 			{
 				// The 'logic' directory contains no directories.
 				throw new DirectoryNotFoundException(logicPath + " contains no directories.");
 			}
-			string deviceTiles = Path.Combine(di[0], "devicetiles");
+			string deviceTiles = Path.Combine(logicDirectories[0], "devicetiles");
 			string[] deviceTilesFiles = Directory.GetFiles(Path.GetFullPath(deviceTiles));
 			if (deviceTilesFiles.Length == 0)
 			{
@@ -107,16 +107,16 @@ namespace LogicModule.Engine.Device
 			var devices = new List<Tuple<string, string, string>>();
 			foreach (string deviceTilesFile in deviceTilesFiles)
 			{
-				string tocrContent;
+				string deviceTileContent;
 				using (var deviceTilesStreamReader = new StreamReader(deviceTilesFile))
 				{
-					tocrContent = deviceTilesStreamReader.ReadToEnd();
+					deviceTileContent = deviceTilesStreamReader.ReadToEnd();
 				}
-				string tableOfContents = GetValueFromXmlTag(tocrContent, "conf:TableOfContents");
+				string tableOfContents = GetValueFromXmlTag(deviceTileContent, "conf:TableOfContents");
 				if (!string.IsNullOrEmpty(tableOfContents))
 				{
-					string logicalName = GetValueFromXmlTag(tocrContent, "conf:LogicalName");
-					string name = GetValueFromXmlTag(tocrContent, "conf:Name");
+					string logicalName = GetValueFromXmlTag(deviceTileContent, "conf:LogicalName");
+					string name = GetValueFromXmlTag(deviceTileContent, "conf:Name");
 					const string logMessage = "Found device tile file with logicalName '{0}', name '{1}' and table of contents '{2}'";
 					logger.LogDebug(null, logMessage, logicalName, name, tableOfContents);
 					devices.Add(Tuple.Create(logicalName, name, tableOfContents));
@@ -200,13 +200,13 @@ namespace LogicModule.Engine.Device
 		[SuppressMessage("Microsoft.Reliability", "CA2000:Dispose objects before losing scope", Justification = "Caller will dispose of stream.")]
 		public Stream LoadNodePackage(string relativePath)
 		{
-			string[] fileInfos = Directory.GetFiles(PrependBasePath(Path.Combine(relativePath, "logicnodecollection")));
-			if(fileInfos.Length < 1)
+			string[] packageFiles = Directory.GetFiles(PrependBasePath(Path.Combine(relativePath, "logicnodecollection")));
+			if(packageFiles.Length < 1)
 			{
 				return null;
 			}
 
-			return File.OpenRead(fileInfos[0]);
+			return File.OpenRead(packageFiles[0]);
 		}
 
 		/// <summary>

@@ -60,7 +60,7 @@ namespace LogicModule.Engine.Device
 			}
 			set
 			{
-				GdsLogLevel gdsLevel = 0;
+				GdsLogLevel gdsLevel = GdsLogLevel.Undefined;
 				Level log4NetLevel = Level.Off;
 				switch (value)
 				{
@@ -85,7 +85,7 @@ namespace LogicModule.Engine.Device
 						return;
 				}
 
-				if (gdsLevel != 0)
+				if (gdsLevel != GdsLogLevel.Undefined)
 				{
 					gdsLogger.LogLevel = gdsLevel;
 					((Hierarchy)LogManager.GetRepository()).Root.Level = log4NetLevel;

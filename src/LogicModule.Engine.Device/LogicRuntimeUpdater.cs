@@ -446,7 +446,7 @@ namespace LogicModule.Engine.Device
 
         private void ConfigureGdsProtocolFunctions()
         {
-            gdsProtocol.GetNodeStatesFunction = () => (IList<object>)runtime.GetNodeStates();
+            gdsProtocol.GetNodeStatesFunction = () => runtime.GetNodeStates();
 
             gdsProtocol.GetLoadedNodesFunction = () =>
                 {

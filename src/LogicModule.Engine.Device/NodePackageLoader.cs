@@ -84,8 +84,8 @@ namespace LogicModule.Engine.Device
                 {
                     if (nodePackage == null || string.IsNullOrWhiteSpace(nodePackage.FilePath) || string.IsNullOrWhiteSpace(nodePackage.FileContainerId))
                     {
-                        string npstring = nodePackage != null ? string.Format(CultureInfo.InvariantCulture, "ID: {0}, path: {1}", nodePackage.FileContainerId, nodePackage.FilePath) : "<null>";
-                        throw new NodePackageException(string.Format(CultureInfo.InvariantCulture, Resources.NodePackagesHasInvalidEntry, npstring));
+                        string packageDescription = nodePackage != null ? string.Format(CultureInfo.InvariantCulture, "ID: {0}, path: {1}", nodePackage.FileContainerId, nodePackage.FilePath) : "<null>";
+                        throw new NodePackageException(string.Format(CultureInfo.InvariantCulture, Resources.NodePackagesHasInvalidEntry, packageDescription));
                     }
 
                     if (this.NodeContainers.ContainsKey(nodePackage.FileContainerId))
@@ -223,9 +223,9 @@ namespace LogicModule.Engine.Device
             return fullPath.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
-        private string GetNodePath(string streamId)
+        private string GetNodePath(string fileContainerId)
         {
-            return Path.Combine(this.nodeDirectory, streamId);
+            return Path.Combine(this.nodeDirectory, fileContainerId);
         }
 
         private void ExtractArchive(Stream stream, string path, NodePackageData packageData)
@@ -275,10 +275,9 @@ namespace LogicModule.Engine.Device
                                 packageData.AssemblyPath = metaData.First().AssemblyPath;
                                 packageData.License = metaData.First().License;
 
-                                foreach (var d in metaData)
+                                foreach (var nodeMetadata in metaData)
                                 {
-                                    var streamId = d.StreamId;
-                                    nodes.Add(streamId);
+                                    nodes.Add(nodeMetadata.StreamId);
                                 }
                             }
                         }
@@ -324,11 +323,11 @@ namespace LogicModule.Engine.Device
             var manifestFile = zipArchive.Entries.FirstOrDefault(e => e.Key == ManifestFilename);
             if (manifestFile != null)
             {
-                Tuple<string, string> split = GetVersionFromMetadata(manifestFile.OpenEntryStream());
-                if (split != null)
+                Tuple<string, string> assemblyAndVersion = GetVersionFromMetadata(manifestFile.OpenEntryStream());
+                if (assemblyAndVersion != null)
                 {
                     string logicNoteFileName = Path.Combine(this.unsignedLogicNotesDirectory,
-                        string.Format(CultureInfo.InvariantCulture, "{0}-{1}.xml", Path.GetFileNameWithoutExtension(split.Item1), split.Item2));
+                        string.Format(CultureInfo.InvariantCulture, "{0}-{1}.xml", Path.GetFileNameWithoutExtension(assemblyAndVersion.Item1), assemblyAndVersion.Item2));
 
                     if (File.Exists(logicNoteFileName))
                     {
@@ -344,7 +343,7 @@ namespace LogicModule.Engine.Device
         {
             string manifestFilename = path + Path.DirectorySeparatorChar + fileName;
 
-            IEnumerable<NodeMetadata> libDataRes = null;
+            IEnumerable<NodeMetadata> nodeMetadata = null;
 
             using (var streamReader = new StreamReader(manifestFilename))
             using (var reader = new Newtonsoft.Json.JsonTextReader(streamReader))
@@ -365,7 +364,7 @@ namespace LogicModule.Engine.Device
                         license = LicenseModel.LogicNode;
                     }
 
-                    libDataRes = nodes
+                    nodeMetadata = nodes
                         .Select(x => new NodeMetadata
                             {
                                 Version = manifestVersion,
@@ -385,7 +384,7 @@ namespace LogicModule.Engine.Device
                 }
             }
 
-            return libDataRes;
+            return nodeMetadata;
         }
 
         private static Tuple<string, string> GetVersionFromMetadata(Stream stream)

@@ -32,7 +32,7 @@ namespace LogicModule.Engine.Device
             schedulerThread = new EventThread(logger, RunScheduler, "SchedulerService Loop");
         }
 
-        public SchedulerService(ILogger logger, int maxActionsCount) : this(logger, (ITimeEmitter) null, maxActionsCount)
+        public SchedulerService(ILogger logger, int maxActionsCount) : this(logger, null, maxActionsCount)
         { }
 
         public DateTime Now

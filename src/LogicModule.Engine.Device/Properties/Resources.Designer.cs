@@ -456,7 +456,7 @@ namespace LogicModule.Engine.Device
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The NodeDirectory could not be read from the logicsettings.config file.
+        ///   Looks up a localized string similar to The NodeDirectory could not be read from the LogicModule.Engine.Runner.exe.config file.
         /// </summary>
         internal static string PathToNodeDirNotInConfigFile
         {
@@ -467,7 +467,7 @@ namespace LogicModule.Engine.Device
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The RootCertificateFilePath could not be read from the logicsettings.config file.
+        ///   Looks up a localized string similar to The RootCertificatePath could not be read from the LogicModule.Engine.Runner.exe.config file.
         /// </summary>
         internal static string PathToRootCertificateNotInConfigFile
         {
@@ -478,7 +478,7 @@ namespace LogicModule.Engine.Device
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The SignatureDirectory could not be read from the logicsettings.config file.
+        ///   Looks up a localized string similar to The SignatureDirectory could not be read from the LogicModule.Engine.Runner.exe.config file.
         /// </summary>
         internal static string PathToSignatureDirNotInConfigFile
         {
