@@ -2,8 +2,8 @@ namespace LogicModule.Engine.Runner
 {
     using System;
     using System.Collections.Generic;
-    using global::LogicModule.Engine.Core.Interfaces;
-    using global::LogicModule.Engine.Device;
+    using LogicModule.Engine.Core.Interfaces;
+    using LogicModule.Engine.Device;
     using log4net;
     using System.Collections.Specialized;
 
@@ -67,8 +67,8 @@ namespace LogicModule.Engine.Runner
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "System.Int32.TryParse(System.String,System.Int32@)", Justification = "Result is checked when compared to the default value.")]
         private int GetTimeout(NameValueCollection appSettings)
         {
-            int.TryParse(appSettings["GdsTimeout"], out var temp);
-            var timeout = Math.Max(temp, 10000);  // 10 second minimum
+            int.TryParse(appSettings["GdsTimeout"], out var configuredTimeout);
+            var timeout = Math.Max(configuredTimeout, 10000);  // 10 second minimum
             this.logger.LogDebug(null, LogMessages.TimeoutSet, timeout);
             return timeout;
         }
@@ -76,8 +76,8 @@ namespace LogicModule.Engine.Runner
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "System.Int32.TryParse(System.String,System.Int32@)", Justification = "Result is checked when compared to the default value.")]
         private int GetIpcTimeout(NameValueCollection appSettings)
         {
-            int.TryParse(appSettings["IpcTimeout"], out var temp);
-            var timeout = Math.Max(temp, 20000);  // 20 second minimum
+            int.TryParse(appSettings["IpcTimeout"], out var configuredTimeout);
+            var timeout = Math.Max(configuredTimeout, 20000);  // 20 second minimum
             this.logger.LogDebug(null, LogMessages.IpcTimeoutSet, timeout);
             return timeout;
         }
@@ -117,14 +117,14 @@ namespace LogicModule.Engine.Runner
             return nodeEventsEnabled;
         }
 
-        private int ReadValue(NameValueCollection appSettings, string key, int defaultValue, string errorMessage)
+        private int ReadValue(NameValueCollection appSettings, string key, int defaultValue, string logMessage)
         {
             if (!int.TryParse(appSettings[key], out var value))
             {
                 value = defaultValue;
             }
 
-            this.logger.LogDebug(null, errorMessage, value);
+            this.logger.LogDebug(null, logMessage, value);
             return value;
         }
 

@@ -1,6 +1,6 @@
 namespace LogicModule.Engine.Runner
 {
-    using global::LogicModule.Engine.Core;
+    using LogicModule.Engine.Core;
 
     public class Arguments
     {
@@ -8,7 +8,7 @@ namespace LogicModule.Engine.Runner
         {
             this.GdsHost = "127.0.0.1";
             this.GdsPort = 8182;
-            this.LogLevel = global::LogicModule.GdsClient.GdsLogLevel.Info.ToString();
+            this.LogLevel = LogicModule.GdsClient.GdsLogLevel.Info.ToString();
             this.Secure = false;
             this.User = string.Empty;
             this.Password = string.Empty;

@@ -7,16 +7,16 @@ namespace LogicModule.Engine.Runner
     using System.Globalization;
     using System.Reflection;
     using System.Threading;
-    using global::LogicModule.Engine.Core;
-    using global::LogicModule.Engine.Core.Interfaces;
-    using global::LogicModule.Engine.Device;
-    using global::LogicModule.GdsClient;
-    using global::LogicModule.ObjectModel;
+    using LogicModule.Engine.Core;
+    using LogicModule.Engine.Core.Interfaces;
+    using LogicModule.Engine.Device;
+    using LogicModule.GdsClient;
+    using LogicModule.ObjectModel;
     using log4net;
     using log4net.Config;
     using Fleck;
     using log4net.Core;
-    using ILogger = global::LogicModule.Engine.Core.Interfaces.ILogger;
+    using ILogger = LogicModule.Engine.Core.Interfaces.ILogger;
     using LogLevel = Fleck.LogLevel;
 
     internal static class Program
@@ -102,8 +102,7 @@ namespace LogicModule.Engine.Runner
                 {
                     var nodeContextFactory = CreateNodeContextFactory(schedulerService, gdsService, appConfigData);
                     var filePersistenceService = new FilePersistenceService(logicEngineLogger);
-                    var nodeDirectory = appConfigData.NodeDirectory;
-                    using (var packageLoader = new NodePackageLoader(logicEngineLogger, filePersistenceService, nodeDirectory, appConfigData.RootCertificatePath, appConfigData.SignatureDirectory))
+                    using (var packageLoader = new NodePackageLoader(logicEngineLogger, filePersistenceService, appConfigData.NodeDirectory, appConfigData.RootCertificatePath, appConfigData.SignatureDirectory))
                     using (var logicRuntime = new LogicRuntime(nodeContextFactory, logicEngineLogger, packageLoader, gdsService, appConfigData.EventQueueCount, appConfigData.NodeEventsEnabled))
                     using (var logicRuntimeUpdater = new LogicRuntimeUpdater(gdsClientProtocol, logicRuntime, filePersistenceService, packageLoader, logicEngineLogger, appConfigData.FirstStartupSleepTime))
                     {
@@ -175,20 +174,20 @@ namespace LogicModule.Engine.Runner
             return nodeContextFactory;
         }
 
-        internal static void SetUpLog4Net(string log4NetConfigfFileName)
+        internal static void SetUpLog4Net(string log4NetConfigFileName)
         {
-            var log4NetConfigfFile = new FileInfo(log4NetConfigfFileName);
-            if (!log4NetConfigfFile.Exists)
+            var log4NetConfigFile = new FileInfo(log4NetConfigFileName);
+            if (!log4NetConfigFile.Exists)
             {
-                if (!log4NetConfigfFile.Directory.Exists)
+                if (!log4NetConfigFile.Directory.Exists)
                 {
-                    log4NetConfigfFile.Directory.Create();
+                    log4NetConfigFile.Directory.Create();
                 }
 
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DefaultLogName), log4NetConfigfFile.FullName);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DefaultLogName), log4NetConfigFile.FullName);
             }
 
-            XmlConfigurator.ConfigureAndWatch(log4NetConfigfFile);
+            XmlConfigurator.ConfigureAndWatch(log4NetConfigFile);
         }
 
         private static void SetUpFleckLogger()
